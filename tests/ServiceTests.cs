@@ -1,0 +1,69 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace tablestarter.Tests
+{
+    public class ServiceTests
+    {
+        /// <summary>
+        /// Starts the built service under mono-service as the README does, with two start lines
+        /// due now and a third with too few fields, then stops it through its lock file.
+        /// </summary>
+        [Fact]
+        public void ServiceRunsDueStartLinesAndLogsTheirOutput()
+        {
+            string dir = new TempFolder().Path;
+            string built = Path.GetDirectoryName(typeof(Settings).Assembly.Location);
+            foreach (string file in new[] { "tablestarter.exe", "tablestarter.exe.config", "libkernel32.so", "mono-service.exe" })
+            {
+                File.Copy(Path.Combine(built, file), Path.Combine(dir, file));
+            }
+            if (DateTime.Now.Second > 50)
+            {
+                Thread.Sleep((61 - DateTime.Now.Second) * 1000);
+            }
+            string due = DateTime.Now.Minute + " " + DateTime.Now.Hour + " * * ";
+            File.WriteAllText(Path.Combine(dir, "settings.txt"), "[tablestarter]\nworkingdirectory=" + dir + "\n"
+                + "start=" + due + "1 /bin/echo first-output\n"
+                + "start=" + due + "5 pwd\n"
+                + "start=" + due.Trim() + "\n");
+
+            string lockFile = Path.Combine(dir, "lock");
+            var startInfo = new ProcessStartInfo("mono", Path.Combine(dir, "mono-service.exe") + " -l:" + lockFile + " " + Path.Combine(dir, "tablestarter.exe"));
+            startInfo.UseShellExecute = false;
+            startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+            startInfo.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(dir, "events");
+            Process service = Process.Start(startInfo);
+            try
+            {
+                string[] entries = new string[0];
+                for (int i = 0; i < 60 && entries.Count(e => e.Contains("Started")) < 2; i++)
+                {
+                    Thread.Sleep(500);
+                    string events = Path.Combine(dir, "events", "tablestarter");
+                    entries = Directory.Exists(events) ? Directory.GetFiles(events).Select(File.ReadAllText).ToArray() : entries;
+                }
+
+                Assert.Equal(2, entries.Count(e => e.Contains("Added line start")));
+                Assert.Contains(entries, e => e.Contains("EntryType: 2") && e.Contains("start " + due + "5 pwd start " + due.Trim()));
+                Assert.Contains(entries, e => e.Contains("Started") && e.Contains("echo") && e.Contains("first-output"));
+                Assert.Contains(entries, e => e.Contains("Started") && e.Contains("pwd") && e.Contains(dir + "\n"));
+                Assert.Contains("[tablestarter_usage]", File.ReadAllText(Path.Combine(dir, "settings.txt")));
+
+                Process.Start("kill", File.ReadAllText(lockFile).Trim()).WaitForExit();
+                Assert.True(service.WaitForExit(20000));
+            }
+            finally
+            {
+                if (!service.HasExited)
+                {
+                    service.Kill();
+                }
+            }
+        }
+    }
+}
