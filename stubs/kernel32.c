@@ -87,8 +87,6 @@ static char *parse_line(char *p, char **section, char **key, char **value)
 static int copy_out(char *buffer, int size, const char *text)
 {
     int n = (int)strlen(text);
-    if (size <= 0)
-        return 0;
     if (n > size - 1)
         n = size - 1;
     memcpy(buffer, text, n);
@@ -128,11 +126,6 @@ int GetPrivateProfileSectionA(const char *section, char *buffer, int size, const
     char *p, *sec, *k, *v;
     int in_section = section[0] == '\0';
     int n = 0;
-    if (size <= 0)
-    {
-        free(text);
-        return 0;
-    }
     for (p = text; p && *p; )
     {
         p = parse_line(p, &sec, &k, &v);
@@ -142,9 +135,8 @@ int GetPrivateProfileSectionA(const char *section, char *buffer, int size, const
         {
             /* "key=value" and its NUL, as much as leaves room for the last NUL */
             char *entry = malloc(strlen(k) + strlen(v) + 2);
-            int i;
-            sprintf(entry, "%s=%s", k, v);
-            for (i = 0; i <= (int)strlen(entry) && n < size - 1; i++)
+            int i, length = sprintf(entry, "%s=%s", k, v);
+            for (i = 0; i <= length && n < size - 1; i++)
                 buffer[n++] = entry[i];
             free(entry);
         }
