@@ -46,7 +46,7 @@ namespace tablestarter
             // Index 0 is never tested, so a backslash only at position 0 is not found.
             for (int i = s.Length - 2; i > 0; i--)
             {
-                if (s.Substring(i, 2).IndexOf(@"\") > -1)
+                if (s.Substring(i, 2).IndexOf(@"\") == 0)
                 {
                     slashIndex = i;
                     break;
@@ -60,11 +60,15 @@ namespace tablestarter
         }
         /// <summary>
         /// Takes everything after the directory part plus one separator. For "C:\dir\file.exe" it
-        /// gives "file.exe".
+        /// gives "file.exe". With no directory part the whole input comes back.
         /// </summary>
         public static string GetFileNameInPath(string s)
         {
             string s_temp = GetDirInPath(s);
+            if (s_temp == s)
+            {
+                return s;
+            }
             return s.Substring(s_temp.Length + 1, s.Length - (s_temp.Length + 1));
         }
     }

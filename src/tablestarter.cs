@@ -177,65 +177,72 @@ namespace tablestarter
                             windowstyle = setting.Value;
                             continue;
                         case "start":
-                            int minute = 0;
-                            int hour = 0;
-                            int day = 0;
-                            int month = 0;
-                            int dayOfWeek = 0;
-                            string line = "";
-                            // The format is "minute hour day month weekday command...", split on
-                            // single spaces. A double space gives an empty field, and Int32.Parse
-                            // then throws.
-                            string[] temp_s = setting.Value.ToString().Split(' ');
-                            // With fewer than six fields the indexing throws. The outer catch then
-                            // drops this entry and every entry after it.
-                            if (temp_s[0] == "*")
+                            try
                             {
-                                minute = 99;
-                            }
-                            else
-                            { minute = Int32.Parse(temp_s[0]); }
-                            if (temp_s[1] == "*")
-                            {
-                                hour = 99;
-                            }
-                            else
-                            { hour = Int32.Parse(temp_s[1]); }
-                            if (temp_s[2] == "*")
-                            {
-                                day = 99;
-                            }
-                            else
-                            { day = Int32.Parse(temp_s[2]); }
-                            if (temp_s[3] == "*")
-                            {
-                                month = 99;
-                            }
-                            else
-                            { month = Int32.Parse(temp_s[3]); }
-                            if (temp_s[4] == "*")
-                            {
-                                dayOfWeek = 99;
-                            }
-                            else
-                            { dayOfWeek = Int32.Parse(temp_s[4]); }
-                            // A command given as "*" is stored literally. Otherwise the remaining
-                            // fields are joined, each followed by a space.
-                            if (temp_s[5] == "*")
-                            {
-                                line = "*";
-                            }
-                            else
-                            {
-                                for (int i = 5; i < temp_s.Length; i++)
+                                int minute = 0;
+                                int hour = 0;
+                                int day = 0;
+                                int month = 0;
+                                int dayOfWeek = 0;
+                                string line = "";
+                                // The format is "minute hour day month weekday command...", split on
+                                // single spaces. A double space gives an empty field, and Int32.Parse
+                                // then throws. The catch below logs it with the raw settings and drops
+                                // this entry alone.
+                                string[] temp_s = setting.Value.ToString().Split(' ');
+                                // With fewer than six fields the indexing throws the same way.
+                                if (temp_s[0] == "*")
                                 {
-                                    line +=temp_s[i] + @" ";
+                                    minute = 99;
                                 }
+                                else
+                                { minute = Int32.Parse(temp_s[0]); }
+                                if (temp_s[1] == "*")
+                                {
+                                    hour = 99;
+                                }
+                                else
+                                { hour = Int32.Parse(temp_s[1]); }
+                                if (temp_s[2] == "*")
+                                {
+                                    day = 99;
+                                }
+                                else
+                                { day = Int32.Parse(temp_s[2]); }
+                                if (temp_s[3] == "*")
+                                {
+                                    month = 99;
+                                }
+                                else
+                                { month = Int32.Parse(temp_s[3]); }
+                                if (temp_s[4] == "*")
+                                {
+                                    dayOfWeek = 99;
+                                }
+                                else
+                                { dayOfWeek = Int32.Parse(temp_s[4]); }
+                                // A command given as "*" is stored literally. Otherwise the remaining
+                                // fields are joined, each followed by a space.
+                                if (temp_s[5] == "*")
+                                {
+                                    line = "*";
+                                }
+                                else
+                                {
+                                    for (int i = 5; i < temp_s.Length; i++)
+                                    {
+                                        line +=temp_s[i] + @" ";
+                                    }
+                                }
+                                var tt = new TaskItem(setting.Key, minute: minute, hour: hour, day: day, month: month, dayOfWeek: dayOfWeek, command: line,
+                                workingDirectory: workingdirectory, useShellExecute: useshellexecute, createNoWindow: createnowindow, domain: domain, errorDialog: errordialog, verb: verb, windowStyle: windowstyle);
+                                TasksList.Add(tt);
+                                Logs.Add("Added line " + tt.ToString(), toFile: false);
                             }
-                            var tt = new TaskItem(setting.Key, minute: minute, hour: hour, day: day, month: month, dayOfWeek: dayOfWeek, command: line,
-                            workingDirectory: workingdirectory, useShellExecute: useshellexecute, createNoWindow: createnowindow, domain: domain, errorDialog: errordialog, verb: verb, windowStyle: windowstyle);
-                            TasksList.Add(tt);
-                            Logs.Add("Added line " + tt.ToString(), toFile: false);
+                            catch (Exception e)
+                            {
+                                Logs.Add(e, false, s_error);
+                            }
                             break;
                         default:
                             break;
@@ -245,8 +252,7 @@ namespace tablestarter
             }
             catch (Exception e)
             {
-                // Any exception in parsing ends construction. Tasks added before the failure are
-                // kept.
+                // Any other exception ends construction. Tasks added before the failure are kept.
                 Logs.Add(e, false,s_error);
             }
         }
@@ -282,18 +288,21 @@ namespace tablestarter
             {
                 StateObjClass state = (StateObjClass)StateObj;
                 if (state.TimerCanceled)
+                {
                     state.TimerReference.Dispose();
+                    return;
+                }
                 StringBuilder s = new StringBuilder();
                 foreach (var tt in TasksList)
                 {
                     switch (tt.Operation.ToLower())
                     {
                         case "start":
-                            // As written, a task fires only when minute and hour match, day and
-                            // month are "*" and weekday is not "*". The weekday value itself is
-                            // never compared.
-                            if (DateTime.Now.Minute == tt.Minute
-                                && (DateTime.Now.Hour == tt.Hour && tt.Day == 99 && tt.Month == 99) && tt.DayOfWeek != 99)
+                            // A task fires when each field is "*" or equals the current time. The
+                            // weekday counts from 0 for Sunday.
+                            if ((tt.Minute == 99 || DateTime.Now.Minute == tt.Minute)
+                                && (tt.Hour == 99 || DateTime.Now.Hour == tt.Hour) && (tt.Day == 99 || DateTime.Now.Day == tt.Day)
+                                && (tt.Month == 99 || DateTime.Now.Month == tt.Month) && (tt.DayOfWeek == 99 || (int)DateTime.Now.DayOfWeek == tt.DayOfWeek))
                                 try
                                 {
                                     ProcessStartInfo startInfo = new ProcessStartInfo();
@@ -318,21 +327,19 @@ namespace tablestarter
                                     startInfo.ErrorDialog = tt.ErrorDialog;
                                     startInfo.Verb = tt.Verb;
                                     startInfo.WindowStyle = tt.WindowStyle;
-                                    // Output redirection requires UseShellExecute to be false.
-                                    // With useshellexecute=true, Start throws and the failure is
-                                    // logged.
-                                    startInfo.RedirectStandardOutput = true;
+                                    // Output redirection requires UseShellExecute to be false, so
+                                    // with useshellexecute=true no output is read.
+                                    startInfo.RedirectStandardOutput = !tt.UseShellExecute;
                                     // Pipe the standard output into the log
                                     using (Process p = System.Diagnostics.Process.Start(startInfo))
-                                    using (StreamReader reader = p.StandardOutput)
+                                    using (StreamReader reader = tt.UseShellExecute ? StreamReader.Null : p.StandardOutput)
                                     {
                                         // Blocks until the process closes its output, so a command
                                         // that never exits stops all later ticks.
                                         string result = reader.ReadToEnd();
+                                        s.Clear();
                                         s.AppendLine(result);
                                     }
-                                    // s is shared by all tasks in one tick, so each log entry also
-                                    // repeats the output of earlier tasks in that tick.
                                     Logs.Add("Started  " + tt.ToString() + " return string: " + s.ToString());
                                 }
                                 catch (Exception e)
@@ -353,8 +360,7 @@ namespace tablestarter
         {
             try
             {
-                // Only sets the flag. The timer is disposed on the next tick, which still runs the
-                // tasks one more time.
+                // Only sets the flag. The timer is disposed on the next tick, which runs no tasks.
                 sheduleTimer.TimerCanceled = true;
             }
             catch (Exception e)

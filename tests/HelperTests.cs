@@ -16,6 +16,7 @@ namespace tablestarter.Tests
         public void NoBackslashPastIndexZeroGivesTheWholeInput()
         {
             Assert.Equal(@"\file.exe", Functions.GetDirInPath(@"\file.exe"));
+            Assert.Equal("file.exe", Functions.GetFileNameInPath("file.exe"));
         }
     }
 
