@@ -14,7 +14,7 @@ namespace tablestarter
     public static class Logs
     {
         //Member Variables:
-        static string SECTION = Assembly.GetExecutingAssembly().EntryPoint.DeclaringType.Namespace;
+        static string SOURCE = Assembly.GetExecutingAssembly().EntryPoint.DeclaringType.Namespace;
 
         public class SettingsItem
         {
@@ -45,8 +45,8 @@ namespace tablestarter
             else {
                 // The event source is created on first use. Creating it needs rights to register a
                 // source, so the first write can throw.
-                if (!EventLog.SourceExists(SECTION)) EventLog.CreateEventSource(SECTION, SECTION);
-                EventLog.WriteEntry(SECTION, val, EventLogEntryType.Information);
+                if (!EventLog.SourceExists(SOURCE)) EventLog.CreateEventSource(SOURCE, SOURCE);
+                EventLog.WriteEntry(SOURCE, val, EventLogEntryType.Information);
             }
         }
 
@@ -59,10 +59,10 @@ namespace tablestarter
             if (toFile) { File.AppendAllText(logPath, DateTime.Now + " " + val.ToString() + Environment.NewLine); }
             else
             {
-                if (!EventLog.SourceExists(SECTION)) EventLog.CreateEventSource(SECTION, SECTION);
+                if (!EventLog.SourceExists(SOURCE)) EventLog.CreateEventSource(SOURCE, SOURCE);
                     // Event id and category are both fixed at 0xFF. extraString is appended to the
                     // message.
-                    EventLog.WriteEntry(SECTION,
+                    EventLog.WriteEntry(SOURCE,
                         val.Message + " " + val.InnerException + " " + val.Source + " " + val.StackTrace + " " + val.Data +" "+extraString,
                         EventLogEntryType.Warning, 0xFF, 0xFF);
                 }
