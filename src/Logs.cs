@@ -41,7 +41,7 @@ namespace tablestarter
         //Methods:
         public static void Add(String val,bool toFile=false)
         {
-            if (toFile) { File.AppendAllText(logPath, DateTime.Now + " " + val.ToString() + Environment.NewLine); }
+            if (toFile) { File.AppendAllText(logPath, DateTime.Now + " " + val + Environment.NewLine); }
             else {
                 // The event source is created on first use. Creating it needs rights to register a
                 // source, so the first write can throw.
@@ -95,8 +95,7 @@ namespace tablestarter
             }
             catch (Exception)
             {
-               string error = " ; ";
-                return error.Split(' ');
+                return " ; ".Split(' ');
             }
         }
 

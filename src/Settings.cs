@@ -38,7 +38,7 @@ namespace tablestarter
         // константы //
 
         private static string SECTION = System.Reflection.Assembly.GetExecutingAssembly().EntryPoint.DeclaringType.Namespace;
-        private static string settingsPath = System.Windows.Forms.Application.StartupPath.ToString() + @"\settings.txt";
+        private static string settingsPath = System.Windows.Forms.Application.StartupPath + @"\settings.txt";
         //ini-file
 
         // методы для работы с файлом настроек //
@@ -48,7 +48,7 @@ namespace tablestarter
             // Values longer than 254 characters are cut off, because the buffer holds 255
             // characters including the terminator.
             System.Text.StringBuilder temp = new System.Text.StringBuilder(255);
-            int i = GetPrivateProfileString(SECTION, name, "", temp, 255, settingsPath);
+            GetPrivateProfileString(SECTION, name, "", temp, 255, settingsPath);
 
             // An empty value is treated the same as a missing key, so the lookup falls back to the
             // section named "".
@@ -56,7 +56,7 @@ namespace tablestarter
             {
                 // Если запись не найдена в текущей секции, то пытаемся вытащить
                 // ее как глобальную - из секции [] :)
-                i = GetPrivateProfileString("", name, "", temp, 255, settingsPath);
+                GetPrivateProfileString("", name, "", temp, 255, settingsPath);
                 // Both branches return the same empty string. Callers cannot tell a missing key
                 // from an empty value.
                 if (temp.Length == 0)
@@ -78,13 +78,13 @@ namespace tablestarter
         public static string Get(string _SECTION, string name, string defVal)
         {
             System.Text.StringBuilder temp = new System.Text.StringBuilder(255);
-            int i = GetPrivateProfileString(_SECTION, name, "", temp, 255, settingsPath);
+            GetPrivateProfileString(_SECTION, name, "", temp, 255, settingsPath);
 
             if (temp.Length == 0)
             {
                 // Если запись не найдена в текущей секции, то пытаемся вытащить
                 // ее как глобальную - из секции [] :)
-                i = GetPrivateProfileString("", name, "", temp, 255, settingsPath);
+                GetPrivateProfileString("", name, "", temp, 255, settingsPath);
                 if (temp.Length == 0)
                 {
                     // Если ты и там не нашлась, то возвращаем дефолтный параметр по идее
@@ -104,13 +104,13 @@ namespace tablestarter
         public static bool Get(string _SECTION, string name, bool defVal)
         {
             System.Text.StringBuilder temp = new System.Text.StringBuilder(255);
-            int i = GetPrivateProfileString(_SECTION, name, "", temp, 255, settingsPath);
+            GetPrivateProfileString(_SECTION, name, "", temp, 255, settingsPath);
 
             if (temp.Length == 0)
             {
                 // Если запись не найдена в текущей секции, то пытаемся вытащить
                 // ее как глобальную - из секции [] :)
-                i = GetPrivateProfileString("", name, "", temp, 255, settingsPath);
+                GetPrivateProfileString("", name, "", temp, 255, settingsPath);
                 if (temp.Length == 0)
                 {
                     // Если ты и там не нашлась, то возвращаем дефолтный параметр по идее
@@ -140,13 +140,13 @@ namespace tablestarter
         public static int Get(string _SECTION, string name, int defVal)
         {
             System.Text.StringBuilder temp = new System.Text.StringBuilder(255);
-            int i = GetPrivateProfileString(_SECTION, name, "", temp, 255, settingsPath);
+            GetPrivateProfileString(_SECTION, name, "", temp, 255, settingsPath);
 
             if (temp.Length == 0)
             {
                 // Если запись не найдена в текущей секции, то пытаемся вытащить
                 // ее как глобальную - из секции [] :)
-                i = GetPrivateProfileString("", name, "", temp, 255, settingsPath);
+                GetPrivateProfileString("", name, "", temp, 255, settingsPath);
                 if (temp.Length == 0)
                 {
                     // Если ты и там не нашлась, то возвращаем дефолтный параметр по идее

@@ -93,7 +93,7 @@ namespace tablestarter
                      + " ErrorDialog=" + ErrorDialog + Environment.NewLine 
                      + " Verb=" + Verb + Environment.NewLine 
                      + " WindowStyle=" + WindowStyle.ToString() + Environment.NewLine 
-                     + " WorkingDirectory=" + WorkingDirectory.ToString();
+                     + " WorkingDirectory=" + WorkingDirectory;
                         }
             catch
             {
@@ -189,7 +189,7 @@ namespace tablestarter
                                 // single spaces. A double space gives an empty field, and Int32.Parse
                                 // then throws. The catch below logs it with the raw settings and drops
                                 // this entry alone.
-                                string[] temp_s = setting.Value.ToString().Split(' ');
+                                string[] temp_s = setting.Value.Split(' ');
                                 // With fewer than six fields the indexing throws the same way.
                                 if (temp_s[0] == "*")
                                 {
@@ -267,7 +267,7 @@ namespace tablestarter
                 TimerCallback timerDelegate = new TimerCallback(TimerTask);
                 // The callback first runs immediately, then every 60 000 ms. Ticks are not aligned
                 // to the start of a minute.
-                Timer stateTimer = new Timer(timerDelegate, sheduleTimer, 000, 60000); ;
+                Timer stateTimer = new Timer(timerDelegate, sheduleTimer, 0, 60000);
 
                 // Hold a reference for use in TimerTask.
                 sheduleTimer.TimerReference = stateTimer;
